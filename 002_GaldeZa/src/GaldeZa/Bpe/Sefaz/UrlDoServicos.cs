@@ -220,19 +220,29 @@ namespace GaldeZa.Bpe.Sefaz
             // This must produce the same text as Chave, or no registered address is ever found.
             var chave = $"{uf}_{tpAmb}_{servico}_{versao}";
             if (Urls.TryGetValue(chave, out var url))
-                return url;
+                return NoEnderecoDaSefaz(url);
 
             if (!EmissorProprio.Contains(uf))
             {
                 chave = $"{(short)Estados.RS}_{tpAmb}_{servico}_{versao}";
                 if (Urls.TryGetValue(chave, out url))
-                    return url;
+                    return NoEnderecoDaSefaz(url);
             }
 
             // Only the environment code travels with the exception. State and service appear in
             // neither the code field nor the message.
             throw new UrlDoServicoNaoEncontradoException(tpAmb.To<int>(),
                 $"Não foi encontrado Url para o Serviço no Ambiente [{tpAmb}]");
+        }
+
+        /// <summary>
+        /// With the UrlDaSefaz setting, the address keeps its path and takes scheme, host and port
+        /// from the setting.
+        /// </summary>
+        private static string NoEnderecoDaSefaz(string url)
+        {
+            var sefaz = Properties.Settings.Default.UrlDaSefaz;
+            return string.IsNullOrWhiteSpace(sefaz) ? url : new Uri(new Uri(sefaz), new Uri(url).PathAndQuery).ToString();
         }
     }
 }

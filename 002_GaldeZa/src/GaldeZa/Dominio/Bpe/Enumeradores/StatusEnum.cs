@@ -1,0 +1,6 @@
+namespace GaldeZa.Dominio.Bpe.Enumeradores
+{
+    public enum StatusEnum
+    {
+    }
+}

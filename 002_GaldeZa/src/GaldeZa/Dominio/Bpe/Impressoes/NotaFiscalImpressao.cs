@@ -1,0 +1,10 @@
+namespace GaldeZa.Dominio.Bpe.Impressoes
+{
+    public class NotaFiscalImpressao
+    {
+    }
+
+    public interface IImpressaoDanfeBpe
+    {
+    }
+}

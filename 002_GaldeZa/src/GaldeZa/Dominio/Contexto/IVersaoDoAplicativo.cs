@@ -1,0 +1,6 @@
+namespace GaldeZa.Dominio.Contexto
+{
+    public interface IVersaoDoAplicativo
+    {
+    }
+}
