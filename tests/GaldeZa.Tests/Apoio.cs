@@ -7,6 +7,7 @@ using GaldeZa.Bpe.Sefaz;
 using GaldeZa.Bpe.Sefaz.Conversores;
 using GaldeZa.Dominio.Bpe;
 using GaldeZa.Dominio.Bpe.Mapper;
+using GaldeZa.Dominio.Bpe.Sefaz;
 using GaldeZa.Dominio.Nfe.Bpe;
 using GaldeZa.Infra;
 using GaldeZa.Infra.Bpe;
@@ -26,9 +27,19 @@ namespace GaldeZa.Tests
         public const string Bpe = "http://www.portalfiscal.inf.br/bpe";
         public const string Dsig = "http://www.w3.org/2000/09/xmldsig#";
 
-        public static readonly IKernel Kernel = new StandardKernel(
-            new ModuloDeConversorDeXmlDaBpe(), new ModuloPadraoDeInfra(), new ModuloPadraoInfraBpe(),
-            new ModuloPadraoDaSefaz(), new ModuloPadraoDominioBpe());
+        public static readonly IKernel Kernel = NovoKernel();
+
+        private static IKernel NovoKernel()
+        {
+            var kernel = new StandardKernel(
+                new ModuloDeConversorDeXmlDaBpe(), new ModuloPadraoDeInfra(), new ModuloPadraoInfraBpe(),
+                new ModuloPadraoDaSefaz(), new ModuloPadraoDominioBpe());
+            kernel.Bind<IComunicadorDaSefazDaBpe>().To<ComunicadorDaSefazDaBpe>().InSingletonScope();
+            kernel.Bind<IValidadorDeSchemaDaBpe>().To<ValidadorDeSchemaDaBpe>().InSingletonScope();
+            kernel.Bind<IValidadorDeXmlDaBpe>().To<BrineNia.Bpe.Sefaz.ValidadorDeXmlDaBpe>().InSingletonScope();
+            kernel.Bind<IUrlDosServicos>().To<UrlDoServicos>().InSingletonScope();
+            return kernel;
+        }
 
         public static X509Certificate2 Certificado()
         {
