@@ -96,4 +96,23 @@ namespace GaldeZa.Tests
             return assinaturas.Count == 1 && assinatura.CheckSignature();
         }
     }
+
+    /// <summary>
+    /// The SEFAZ stand-in, started for one test with the library pointed at it.
+    /// </summary>
+    internal sealed class SefazLocal : IDisposable
+    {
+        public readonly global::Sefaz.ServidorDaSefaz Servidor = new global::Sefaz.ServidorDaSefaz();
+
+        public SefazLocal()
+        {
+            GaldeZa.Bpe.Sefaz.Properties.Settings.Default.UrlDaSefaz = Servidor.Url;
+        }
+
+        public void Dispose()
+        {
+            GaldeZa.Bpe.Sefaz.Properties.Settings.Default.UrlDaSefaz = string.Empty;
+            Servidor.Dispose();
+        }
+    }
 }

@@ -208,26 +208,26 @@ namespace GaldeZa.Bpe.Sefaz
             // Both timestamps use DateTime.Now with a fixed -03:00 offset, whatever time zone the
             // server is in.
             string retorno = string.Format(@"
-                        <retDCe xmlns=""http://www.portalfiscal.inf.br/dce"" versao=""1.00"">
+                        <retBPe xmlns=""http://www.portalfiscal.inf.br/bpe"" versao=""1.00"">
                             <tpAmb>{0}</tpAmb>
                             <verAplic>PR-v0.8.8</verAplic>
                             <cStat>100</cStat>
                             <xMotivo>CONTINGÊNCIA Pendente de autorização</xMotivo>
                             <cUF>{1}</cUF>
                             <dhRecbto>{2:yyyy-MM-ddTHH:mm:ss-03:00}</dhRecbto>
-                                <protDCe>
+                                <protBPe>
                                     <infProt Id=""DCeCONTINGÊNCIA"">
                                         <tpAmb>{3}</tpAmb>
                                         <verAplic>PR-v0.8.8</verAplic>
-                                        <chDCe>{4}</chDCe>
+                                        <chBPe>{4}</chBPe>
                                         <dhRecbto>{5:yyyy-MM-ddTHH:mm:ss-03:00}</dhRecbto>
                                         <nProt>0000000000000000</nProt>
                                         <digVal>yFySStacXJm3Xw2zsLV8byf/DHE=</digVal>
                                         <cStat>100</cStat>
                                         <xMotivo>CONTINGÊNCIA Pendente de autorização</xMotivo>
                                     </infProt>
-                                </protDCe>
-                            </retDCe>", requisicao.NotaFiscalBilhete.Ambiente , requisicao.NotaFiscalBilhete.Uf, DateTime.Now, 
+                                </protBPe>
+                            </retBPe>", requisicao.NotaFiscalBilhete.Ambiente , requisicao.NotaFiscalBilhete.Uf, DateTime.Now, 
                                             requisicao.NotaFiscalBilhete.Ambiente, requisicao.NotaFiscalBilhete.ChaveDeAcesso, DateTime.Now);
 
             var retornoNfeRecepcao2 = conversor.ConverterRetornoBpeAutorizacao(xmlNfe.OuterXml, retorno);
