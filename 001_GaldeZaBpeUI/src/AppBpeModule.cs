@@ -16,7 +16,6 @@ using GaldeZa.Dominio.Sbo.Configuracoes;
 using GaldeZa.Dominio.Sbo.Documentos;
 using GaldeZa.Dominio.Sbo.Empresas;
 using GaldeZa.Dominio.Sbo.Localizacoes;
-using GaldeZa.Dominio.Sbo.Produtos;
 using GaldeZa.DI.Boletos;
 using GaldeZa.Infra;
 using GaldeZa.Infra.Bpe;
@@ -24,7 +23,6 @@ using GaldeZa.Infra.Bpe.Auxiliares;
 using GaldeZa.Infra.Bpe.Impressoes;
 using GaldeZa.Sefaz;
 using GaldeZa.Bpe.UI.Inicializacao.Menus;
-using GaldeZa.Bpe.UI.Impressao;
 using GaldeZa.Bpe.UI.Utilitarios;
 using GaldeZa.Infra.BancoDeDados;
 

@@ -4,14 +4,12 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
 using GaldeZa.Bpe.Sefaz;
-using GaldeZa.Bpe.Sefaz.Conversores;
-using GaldeZa.Dominio.Bpe;
+using GaldeZa.Bpe.UI;
+using GaldeZa.Dominio.Contexto;
+using GaldeZa.Dominio.Sbo.Empresas;
 using GaldeZa.Dominio.Bpe.Mapper;
-using GaldeZa.Dominio.Bpe.Sefaz;
 using GaldeZa.Dominio.Nfe.Bpe;
-using GaldeZa.Infra;
-using GaldeZa.Infra.Bpe;
-using GaldeZa.Sefaz;
+using Nampula.DI;
 using Ninject;
 using Xunit;
 
@@ -29,15 +27,17 @@ namespace GaldeZa.Tests
 
         public static readonly IKernel Kernel = NovoKernel();
 
+        /// <summary>
+        /// AppBpeModule.Instance with the connection to the SAP stand-in's company bound as the
+        /// add-on binds it when it starts.
+        /// </summary>
         private static IKernel NovoKernel()
         {
-            var kernel = new StandardKernel(
-                new ModuloDeConversorDeXmlDaBpe(), new ModuloPadraoDeInfra(), new ModuloPadraoInfraBpe(),
-                new ModuloPadraoDaSefaz(), new ModuloPadraoDominioBpe());
-            kernel.Bind<IComunicadorDaSefazDaBpe>().To<ComunicadorDaSefazDaBpe>().InSingletonScope();
-            kernel.Bind<IValidadorDeSchemaDaBpe>().To<ValidadorDeSchemaDaBpe>().InSingletonScope();
-            kernel.Bind<IValidadorDeXmlDaBpe>().To<BrineNia.Bpe.Sefaz.ValidadorDeXmlDaBpe>().InSingletonScope();
-            kernel.Bind<IUrlDosServicos>().To<UrlDoServicos>().InSingletonScope();
+            Connection.Instance.ConnectionParameter = Nampula.UI.Application.GetInstance().GetParam();
+            Connection.Instance.Connect();
+            var kernel = AppBpeModule.Instance;
+            kernel.Bind<ISboCompanyFromTelas>().ToMethod(c => new Program.SboCompanyFromTelas(ApplicationSAP.GetInstance().CompanySbo)).InSingletonScope();
+            kernel.Bind<IEmpresaDoSapConectada>().ToMethod(c => new EmpresaDoSapConectada(false, false) { CompanyDb = "SBODEMOBR" }).InSingletonScope();
             return kernel;
         }
 

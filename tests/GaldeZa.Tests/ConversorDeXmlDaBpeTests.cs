@@ -60,5 +60,18 @@ namespace GaldeZa.Tests
 
             Assert.Empty(Conversor().ObterXmlNfeAutorizacao(contingencia).GetElementsByTagName("Signature", Apoio.Dsig));
         }
+
+        [Fact]
+        public void HoraDoServidorParaEmissao_UsaADataDaNotaComAHoraDoServidorDoSap()
+        {
+            var requisicao = Apoio.NovaRequisicao();
+            requisicao.ConfiguracaoDoEmitente.HoraDoServidorParaEmissao = true;
+
+            var dhEmi = Conversor().ObterXmlNfeAutorizacao(requisicao).Valor("//b:ide/b:dhEmi");
+
+            Assert.StartsWith("2026-12-10T", dhEmi);
+            var hora = System.DateTime.ParseExact(dhEmi.Substring(11, 8), "HH:mm:ss", CultureInfo.InvariantCulture).TimeOfDay;
+            Assert.InRange((System.DateTime.Now.TimeOfDay - hora).TotalSeconds, -1, 5);
+        }
     }
 }
