@@ -159,7 +159,10 @@ namespace Ninject
 
         private bool CanResolve(Type type)
         {
-            return _bindings.ContainsKey(type) || (IsSelfBindable(type) && ResolvableConstructor(type, new IParameter[0]) != null);
+            if (_bindings.TryGetValue(type, out var binding))
+                return binding.Method != null || binding.Instance != null || ResolvableConstructor(binding.Implementation, new IParameter[0]) != null;
+
+            return IsSelfBindable(type) && ResolvableConstructor(type, new IParameter[0]) != null;
         }
 
         private System.Reflection.ConstructorInfo ResolvableConstructor(Type type, IParameter[] parameters)
