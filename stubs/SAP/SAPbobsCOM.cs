@@ -1,9 +1,11 @@
 // Stand-in for SAPbobsCOM, SAP Business One's DI API (the host program): a company connection
-// and recordsets that run their SQL on the SAP server's database (BancoDoServidor).
+// and recordsets, handed out as COM objects, that run their SQL on the SAP server's database
+// (BancoDoServidor).
 namespace SAPbobsCOM
 {
     using System;
     using System.Data;
+    using System.Runtime.InteropServices;
 
     public enum BoObjectTypes
     {
@@ -47,9 +49,21 @@ namespace SAPbobsCOM
             return Connected ? 0 : -1;
         }
 
+        /// <summary>
+        /// A COM object, as the DI API hands out: Mono's wrapper over its own callable wrapper of
+        /// the managed recordset, so Marshal.ReleaseComObject accepts it.
+        /// </summary>
         public object GetBusinessObject(BoObjectTypes tipo)
         {
-            return new Recordset(this);
+            var ponteiro = Marshal.GetIUnknownForObject(new RecordsetDoServidor(this));
+            try
+            {
+                return Marshal.GetTypedObjectForIUnknown(ponteiro, typeof(RecordsetClass));
+            }
+            finally
+            {
+                Marshal.Release(ponteiro);
+            }
         }
 
         /// <summary>
@@ -61,13 +75,28 @@ namespace SAPbobsCOM
         }
     }
 
-    public class Recordset
+    [ComImport, Guid("66EDACB1-E558-49D2-B1BD-A6A81E718E21"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface Recordset
+    {
+        bool EoF { get; }
+
+        Fields Fields { get; }
+
+        void DoQuery(string sql);
+    }
+
+    [ComImport, Guid("65D79856-7E1F-4C81-A85C-C122BD6C75DF")]
+    public class RecordsetClass
+    {
+    }
+
+    internal class RecordsetDoServidor : Recordset
     {
         private readonly Company _company;
         private DataTable _dados = new DataTable();
         private int _linha;
 
-        internal Recordset(Company company)
+        internal RecordsetDoServidor(Company company)
         {
             _company = company;
         }
@@ -80,11 +109,6 @@ namespace SAPbobsCOM
         {
             _dados = BancoDoServidor.Consultar(_company.CompanyDB, sql);
             _linha = 0;
-        }
-
-        public void MoveNext()
-        {
-            _linha++;
         }
     }
 

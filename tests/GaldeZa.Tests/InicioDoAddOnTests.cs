@@ -7,7 +7,8 @@ using GaldeZa.Bpe.UI;
 using GaldeZa.Bpe.UI.Configuracoes;
 using GaldeZa.Bpe.UI.Inicializacao.Menus;
 using GaldeZa.Bpe.UI.SboForms;
-using LicenseControl.DI;
+using GaldeZa.Dominio.Contexto;
+using GaldeZa.Infra.BancoDeDados;
 using Nampula.DI;
 using Nampula.DI.SqlDialects;
 using Nampula.UI;
@@ -38,7 +39,7 @@ namespace GaldeZa.Tests
         private static SAPbouiCOM.Application Sap => ApplicationSAP.GetInstance().SAPApp;
 
         [Fact]
-        public void Main_ConectaAoSapEParaNaBuscaDoUsuarioComOErroNaBarraDeStatus()
+        public void Main_ConectaAoSapVinculaUsuarioEConexaoEParaNaLicencaRecusada()
         {
             var barraDeStatus = Inicio.Value;
 
@@ -46,8 +47,11 @@ namespace GaldeZa.Tests
             Assert.Equal("SBODEMOBR", Connection.Instance.ConnectionParameter.CompanyDb);
             Assert.True(ApplicationSAP.GetInstance().CompanySbo.Connected);
             Assert.Equal(SAPbobsCOM.BoDataServerTypes.dst_MSSQL2019, SqlDialectFactory.Generator);
-            Assert.StartsWith("[SAP] ", barraDeStatus);
-            Assert.Throws<LicenseException>(() => new LicenseAndPermissions().CheckLicense("DBInvOne"));
+            Assert.Contains("o servidor de licenças recusou", barraDeStatus);
+            var usuario = AppBpeModule.Instance.Get<IUsuarioDoSapConectado>();
+            Assert.Equal(1, usuario.UserId);
+            Assert.Equal("manager", usuario.UserName);
+            Assert.Equal("DBInvOne", AppBpeModule.Instance.Get<IDbConnectionString>().BancoDoAddon);
         }
 
         [Fact]
