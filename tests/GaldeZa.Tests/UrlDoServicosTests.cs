@@ -29,6 +29,14 @@ namespace GaldeZa.Tests
         }
 
         [Fact]
+        public void EmissorProprioEmHomologacao_UsaOsSeusHostsDeHomologacao()
+        {
+            Assert.Equal("https://hbpe.fazenda.mg.gov.br/bpe/services/BPeConsulta", _urls.UrlDeConsulta(31, 2, "1.00"));
+            Assert.Equal("https://hbpe.fazenda.mg.gov.br/bpe/services/BPeStatusServico", _urls.UrlDeConsultaStatus(31, 2, "1.00"));
+            Assert.Equal("https://homologacao.bpe.ms.gov.br/ws/BPeConsulta", _urls.UrlDeConsulta(50, 2, "1.00"));
+        }
+
+        [Fact]
         public void EmissorProprioSemAutorizacaoEVersaoDesconhecida_Lancam()
         {
             Assert.Equal("https://bpe.fazenda.sp.gov.br/BPeWeb/services/BPeRecepcaoEvento.asmx", _urls.UrlDeRecepcaoEvento(35, 1, "1.00"));

@@ -205,8 +205,7 @@ namespace GaldeZa.Bpe.Sefaz
                 }
             }
 
-            // Both timestamps use DateTime.Now with a fixed -03:00 offset, whatever time zone the
-            // server is in.
+            // Both timestamps use DateTime.Now with the server's own offset.
             string retorno = string.Format(@"
                         <retBPe xmlns=""http://www.portalfiscal.inf.br/bpe"" versao=""1.00"">
                             <tpAmb>{0}</tpAmb>
@@ -214,13 +213,13 @@ namespace GaldeZa.Bpe.Sefaz
                             <cStat>100</cStat>
                             <xMotivo>CONTINGÊNCIA Pendente de autorização</xMotivo>
                             <cUF>{1}</cUF>
-                            <dhRecbto>{2:yyyy-MM-ddTHH:mm:ss-03:00}</dhRecbto>
+                            <dhRecbto>{2:yyyy-MM-ddTHH:mm:sszzz}</dhRecbto>
                                 <protBPe>
                                     <infProt Id=""DCeCONTINGÊNCIA"">
                                         <tpAmb>{3}</tpAmb>
                                         <verAplic>PR-v0.8.8</verAplic>
                                         <chBPe>{4}</chBPe>
-                                        <dhRecbto>{5:yyyy-MM-ddTHH:mm:ss-03:00}</dhRecbto>
+                                        <dhRecbto>{5:yyyy-MM-ddTHH:mm:sszzz}</dhRecbto>
                                         <nProt>0000000000000000</nProt>
                                         <digVal>yFySStacXJm3Xw2zsLV8byf/DHE=</digVal>
                                         <cStat>100</cStat>

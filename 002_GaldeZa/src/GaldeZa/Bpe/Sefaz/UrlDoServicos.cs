@@ -74,8 +74,8 @@ namespace GaldeZa.Bpe.Sefaz
             Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Producao, QRCODE, "https://portalbpe.fazenda.mg.gov.br/portalbpe/sistema/qrcode.xhtml");
             Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, RECEPCAO, "https://hbpe.fazenda.mg.gov.br/bpe/services/BPeRecepcao");
             Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, RECEPCAO_EVENTO, "https://hbpe.fazenda.mg.gov.br/bpe/services/BPeRecepcaoEvento");
-            Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, CONSULTA, "https://bpe.fazenda.mg.gov.br/bpe/services/BPeConsulta");
-            Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, STATUS_SERVICO, "https://hbpe.fazenda.mg.gov.br/bpe/services/BPeConsulta");
+            Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, CONSULTA, "https://hbpe.fazenda.mg.gov.br/bpe/services/BPeConsulta");
+            Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, STATUS_SERVICO, "https://hbpe.fazenda.mg.gov.br/bpe/services/BPeStatusServico");
             Adicionar((short)Estados.MG, (short)TipoDoAmbiente.Homologacao, QRCODE, "https://portalbpe.fazenda.mg.gov.br/portalbpe/sistema/qrcode.xhtml");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Producao, RECEPCAO, "https://bpe.fazenda.ms.gov.br/ws/BPeRecepcao");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Producao, RECEPCAO_EVENTO, "https://bpe.fazenda.ms.gov.br/ws/BPeRecepcaoEvento");
@@ -84,7 +84,7 @@ namespace GaldeZa.Bpe.Sefaz
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Producao, QRCODE, "http://www.dfe.ms.gov.br/bpe/qrcode");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, RECEPCAO, "https://homologacao.bpe.ms.gov.br/ws/BPeRecepcao");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, RECEPCAO_EVENTO, "https://homologacao.bpe.ms.gov.br/ws/BPeRecepcaoEvento");
-            Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, CONSULTA, "https://bpe.fazenda.mg.gov.br/bpe/services/BPeConsulta");
+            Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, CONSULTA, "https://homologacao.bpe.ms.gov.br/ws/BPeConsulta");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, STATUS_SERVICO, "https://homologacao.bpe.ms.gov.br/ws/BPeStatusServico");
             Adicionar((short)Estados.MS, (short)TipoDoAmbiente.Homologacao, QRCODE, "http://www.dfe.ms.gov.br/bpe/qrcode");
             Adicionar((short)Estados.MT, (short)TipoDoAmbiente.Producao, RECEPCAO, "https://www.sefaz.mt.gov.br/bpe-ws/services/BPeRecepcao");

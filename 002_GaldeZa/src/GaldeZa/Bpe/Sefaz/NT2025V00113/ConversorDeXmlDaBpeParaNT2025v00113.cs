@@ -545,7 +545,7 @@ namespace GaldeZa.Bpe.Sefaz.NT2025V00113
                 },
                 gCBS = new()
                 {
-                    vDif = notaFiscal.Linhas.Sum(v => v.CBS.ValorDiferimento).ParseToString(2),
+                    vDif = notaFiscal.Linhas.Where(c => !Consts.GrupoCstImune.Contains(c.CBS.CclassTrib.MaxLength(3)))?.Sum(v => v.CBS.ValorDiferimento).ParseToString(2),
                     vDevTrib = decimal.Zero.ParseToString(2),
                     vCBS = notaFiscal.Linhas.Where(c => !Consts.GrupoCstImune.Contains(c.CBS.CclassTrib.MaxLength(3)))?.Sum(v => v.CBS.ValorImposto).ParseToString(2),
                 },
@@ -650,7 +650,7 @@ namespace GaldeZa.Bpe.Sefaz.NT2025V00113
                     tpAmb = obj.protBPe.infProt.tpAmb.ParseEnumTo<short>(),
                     verAplic = obj.protBPe.infProt.verAplic,
                     chBpe = obj.protBPe.infProt.chBPe,
-                    dhRecbto = obj.protBPe.infProt.dhRecbto.ParseToDateTimeNullableXml(SHORT_DATE_FORMAT),
+                    dhRecbto = obj.protBPe.infProt.dhRecbto.ParseToDateTimeNullableXml(W3_C_DATE_FORMAT),
                     nProt = obj.protBPe.infProt.nProt,
                     digVal = obj.protBPe.infProt.digVal,
                     cStat = obj.protBPe.infProt.cStat.To<short>(),
